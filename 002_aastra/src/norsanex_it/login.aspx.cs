@@ -17,7 +17,7 @@ public partial class Login : System.Web.UI.Page
             (System.Configuration.ConfigurationManager.AppSettings["VoiSpeedServerPassword"].ToString() == "")
             )
         {
-            Response.Redirect("~/config.aspx");
+            Response.Redirect("~/aastra/Config.aspx");
         }
         
     }

@@ -75,6 +75,7 @@ public partial class aastra_Config : System.Web.UI.Page
                 SW.Close();
             }
         }
+        System.Web.HttpRuntime.UnloadAppDomain();
     }
     protected void Button3_Click(object sender, EventArgs e)
     {

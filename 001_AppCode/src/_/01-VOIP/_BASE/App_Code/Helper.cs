@@ -8,7 +8,7 @@ using System.Configuration;
 using System.Security.Cryptography;
 using System.Data.SqlClient;
 
-public class AAstra_Helper
+public partial class AAstra_Helper
 {
     public string sendReq(String IP, String xml)
     {
