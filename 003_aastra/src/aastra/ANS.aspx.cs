@@ -182,7 +182,7 @@ public partial class AastraEventPage : System.Web.UI.Page
             strFieldName += "[" + (key ?? "").Replace("]", "]]") + "],";
             if (key == "datetime")
             {
-                strFieldValue += "'" + (QueryString[key].Substring(0, 4) + "-" + QueryString[key].Substring(4, 2) + "-" + QueryString[key].Substring(6, 2) + " " + QueryString[key].Substring(8, 2) + ":" + QueryString[key].Substring(10, 2) + "." + QueryString[key].Substring(11, 2)).Replace("'", "''") + "',";
+                strFieldValue += "'" + (QueryString[key].Substring(0, 4) + "-" + QueryString[key].Substring(4, 2) + "-" + QueryString[key].Substring(6, 2) + " " + QueryString[key].Substring(8, 2) + ":" + QueryString[key].Substring(10, 2) + "." + QueryString[key].Substring(12, 2)).Replace("'", "''") + "',";
             }
             else
             {

@@ -396,28 +396,28 @@ public partial class AAstra_Helper
                     WebClient webc = new WebClient();
                     try
                     {
-                         webc.DownloadFile("http://www.downloads.example/download/IPX/51i.st", Server.MapPath("~/aastra/aastra51i/51i.st"));
+                         webc.DownloadFile("http://www.downloads.example/download/IPX/51i.st", Server.MapPath("~/aastra/Aastra51i/51i.st"));
                     }
                     catch
                     {
                     }
                     try
                     {
-                        webc.DownloadFile("http://www.downloads.example/download/IPX/53i.st", Server.MapPath("~/aastra/aastra53i/53i.st"));
+                        webc.DownloadFile("http://www.downloads.example/download/IPX/53i.st", Server.MapPath("~/aastra/Aastra53i/53i.st"));
                     }
                     catch
                     {
                     }
                     try
                     {
-                        webc.DownloadFile("http://www.downloads.example/download/IPX/55i.st", Server.MapPath("~/aastra/aastra55i/55i.st"));
+                        webc.DownloadFile("http://www.downloads.example/download/IPX/55i.st", Server.MapPath("~/aastra/Aastra55i/55i.st"));
                     }
                     catch
                     {
                     }
                     try
                     {
-                        webc.DownloadFile("http://www.downloads.example/download/IPX/57i.st", Server.MapPath("~/aastra/aastra57i/57i.st"));
+                        webc.DownloadFile("http://www.downloads.example/download/IPX/57i.st", Server.MapPath("~/aastra/Aastra57i/57i.st"));
                     }
                     catch
                     {
