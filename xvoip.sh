@@ -3,7 +3,7 @@
 #   ./xvoip.sh start   build, then start MariaDB, the stand-ins, the site and nginx, serving run/XVoip
 #   ./xvoip.sh stop    stop what start started, by process id
 #   ./xvoip.sh test    build, start on a fresh copy of the site, run the tests, stop
-set -e
+set -e -o pipefail
 cd "$(dirname "$0")"
 top=$(pwd)
 run=$top/run
@@ -87,7 +87,8 @@ case "$1" in
         rm -rf "$run"
         start
         status=0
-        dotnet test tests -nologo || status=$?
+        dotnet test tests -nologo | tee "$run/test.log" || status=$?
+        sed -n 's/.* Failed: *\([0-9]*\), Passed: *\([0-9]*\),.*/\2 passed, \1 failed/p' "$run/test.log"
         stop
         exit $status ;;
     *) echo "usage: $0 start|stop|test" >&2; exit 2 ;;

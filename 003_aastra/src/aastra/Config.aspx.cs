@@ -75,7 +75,8 @@ public partial class aastra_Config : System.Web.UI.Page
                 SW.Close();
             }
         }
-        System.Web.HttpRuntime.UnloadAppDomain();
+        //riavvio dell'applicazione a pagina inviata, perché legga le nuove impostazioni (Mono non lo fa da sé)
+        System.Threading.ThreadPool.QueueUserWorkItem(delegate { System.Threading.Thread.Sleep(1000); System.Web.HttpRuntime.UnloadAppDomain(); });
     }
     protected void Button3_Click(object sender, EventArgs e)
     {
