@@ -51,7 +51,7 @@ static class Http
             for (int got = 0, r; got < body.Length; got += r)
                 if ((r = s.Read(body, got, body.Length - got)) == 0) throw new EndOfStreamException();
             var (status, text, header) = handler(new Request(first[0], first[1], headers, Encoding.UTF8.GetString(body)));
-            var content = Encoding.UTF8.GetBytes(text);
+            var content = Encoding.Latin1.GetBytes(text); // byte for byte, for the firmware files
             s.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 {status} {(status == 200 ? "OK" : "Error")}\r\n{header}" +
                 $"Content-Type: text/html\r\nContent-Length: {content.Length}\r\nConnection: close\r\n\r\n"));
             s.Write(content);
@@ -91,6 +91,6 @@ static class Http
     {
         var path = new Uri(new Uri("http://localhost"), request.Path).AbsolutePath;
         var file = Path.Combine(folder, Path.GetFileName(path));
-        return path.StartsWith("/download/IPX/") && File.Exists(file) ? (200, File.ReadAllText(file), "") : (404, "Not found", "");
+        return path.StartsWith("/download/IPX/") && File.Exists(file) ? (200, Encoding.Latin1.GetString(File.ReadAllBytes(file)), "") : (404, "Not found", "");
     });
 }
