@@ -66,7 +66,7 @@ http {
 }
 CONF
     nginx -p "$run/nginx" -c "$run/nginx/nginx.conf" -g 'daemon off;' >"$run/nginx/nginx.log" 2>&1 & echo $! > "$run/nginx.pid"
-    wait_for "curl -sf -o /dev/null http://127.0.0.1/XVoip/aastra/login.aspx || curl -s -o /dev/null -w '%{http_code}' http://127.0.0.1/XVoip/aastra/login.aspx | grep -q 302"
+    wait_for "curl -sf -o /dev/null http://127.0.0.1/XVoip/aastra/login.aspx"
     echo "X-VOIP: http://127.0.0.1/XVoip/aastra/login.aspx"
 }
 

@@ -231,13 +231,6 @@ class Tds
                     if (n != 0xFFFF) { value = Encoding.Unicode.GetString(m, at, n); at += n; }
                 }
             }
-            else if (type == 0x26) // INTN
-            {
-                int n = m[at + 1];
-                at += 2;
-                if (n > 0) value = n == 4 ? BitConverter.ToInt32(m, at) : BitConverter.ToInt64(m, at);
-                at += n;
-            }
             else throw new NotSupportedException("parameter type " + type);
             values.Add((name, value));
         }
