@@ -44,7 +44,7 @@ public class PbxTests
     }
 
     [Fact]
-    public void Start_DownloadsTheFirmware_OnlyWhenTheServedDateIsNewer()
+    public void Start_DownloadsTheFirmware_OnlyWhenTheServedDateIsNewer_AndRetriesAFailedDownload()
     {
         var firmware = Path.Combine(Site.Root, "aastra", "Aastra57i", "57i.st");
         var localDate = Path.Combine(Site.Root, "lastUpdate.txt");
@@ -59,6 +59,13 @@ public class PbxTests
         Assert.False(File.Exists(firmware));
 
         File.WriteAllText(localDate, "01/01/2020");
+        var served = Path.Combine(Site.Run, "download", "55i.st");
+        File.Move(served, served + ".off");
+        Site.Restart();
+        new Site().Get("aastra/login.aspx");
+        Assert.Equal("01/01/2020", File.ReadAllText(localDate).Trim());
+
+        File.Move(served + ".off", served);
         Site.Restart();
         new Site().Get("aastra/login.aspx");
         Assert.True(File.Exists(firmware));

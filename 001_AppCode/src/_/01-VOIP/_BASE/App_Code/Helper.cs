@@ -394,12 +394,14 @@ public partial class AAstra_Helper
                 if (localDateUpdate < updateDate)
                 {
                     WebClient webc = new WebClient();
+                    bool downloaded = true;
                     try
                     {
                          webc.DownloadFile("http://www.downloads.example/download/IPX/51i.st", Server.MapPath("~/aastra/Aastra51i/51i.st"));
                     }
                     catch
                     {
+                        downloaded = false;
                     }
                     try
                     {
@@ -407,6 +409,7 @@ public partial class AAstra_Helper
                     }
                     catch
                     {
+                        downloaded = false;
                     }
                     try
                     {
@@ -414,6 +417,7 @@ public partial class AAstra_Helper
                     }
                     catch
                     {
+                        downloaded = false;
                     }
                     try
                     {
@@ -421,8 +425,11 @@ public partial class AAstra_Helper
                     }
                     catch
                     {
+                        downloaded = false;
                     }
                     webc.Dispose();
+                    if (!downloaded)
+                        return "Si è verificato un errore";
                     StreamWriter sw = new StreamWriter(Server.MapPath("~/lastUpdate.txt"), false);
                     sw.WriteLine(DateTime.Now.ToString("dd/MM/yyyy"));
                     sw.Close();
