@@ -17,7 +17,7 @@ start() {
     dotnet build XVoip.csproj -nologo -v q
     dotnet build stubs/StandIns -nologo -v q -o "$run/standins"
     mkdir -p "$run/XVoip" "$run/phones" "$run/download" "$run/nginx"
-    cp -rn XVoip/. "$run/XVoip/"
+    tar -C XVoip --exclude=App_Code --exclude="*.cs" -cf - . | tar -C "$run/XVoip" --skip-old-files -xf -
     cp -r XVoip/bin/. "$run/XVoip/bin/"
     if [ ! -e "$run/download/lastUpdate.txt" ]; then
         date +%d/%m/%Y > "$run/download/lastUpdate.txt"

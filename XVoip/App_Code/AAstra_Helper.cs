@@ -8,8 +8,12 @@ using System.Configuration;
 using System.Security.Cryptography;
 using System.Data.SqlClient;
 
-public partial class AAstra_Helper
+public class AAstra_Helper
 {
+    public AAstra_Helper()
+    {
+    }
+
     public string sendReq(String IP, String xml)
     {
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://" + IP);

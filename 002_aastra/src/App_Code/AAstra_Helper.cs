@@ -1,8 +1,0 @@
-using System;
-
-public partial class AAstra_Helper
-{
-	public AAstra_Helper()
-	{
-	}
-}
