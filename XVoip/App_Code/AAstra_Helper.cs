@@ -21,9 +21,9 @@ public class AAstra_Helper
         request.ContentType = "application/x-www-form-urlencoded";
 
         String post_data = "xml=" + xml;
-        StreamWriter out1 = new StreamWriter(request.GetRequestStream());
-        out1.WriteLine(post_data);
-        out1.Close();
+        StreamWriter writer = new StreamWriter(request.GetRequestStream());
+        writer.WriteLine(post_data);
+        writer.Close();
         HttpWebResponse response = (HttpWebResponse)request.GetResponse();
         StreamReader reader = new StreamReader(response.GetResponseStream());
         string responseText = reader.ReadToEnd();
@@ -269,31 +269,31 @@ public class AAstra_Helper
     }
     public static void createDB(HttpServerUtility Server)
     {
-        SqlConnection sqlConn = new SqlConnection(ConfigurationManager.ConnectionStrings["XVOIPMASTER"].ConnectionString);
-        SqlConnection sqlConn1 = new SqlConnection(ConfigurationManager.ConnectionStrings["XVOIP"].ConnectionString);
-        SqlCommand sql = new SqlCommand("select  count(*) from  master.dbo.sysdatabases WHERE [name]='XVOIP'", sqlConn);
-        sqlConn.Open();
-        if (sql.ExecuteScalar().ToString() == "0")
+        SqlConnection masterConn = new SqlConnection(ConfigurationManager.ConnectionStrings["XVOIPMASTER"].ConnectionString);
+        SqlConnection xvoipConn = new SqlConnection(ConfigurationManager.ConnectionStrings["XVOIP"].ConnectionString);
+        SqlCommand existsCmd = new SqlCommand("select  count(*) from  master.dbo.sysdatabases WHERE [name]='XVOIP'", masterConn);
+        masterConn.Open();
+        if (existsCmd.ExecuteScalar().ToString() == "0")
         {
 
             
           
             StreamReader sr = new StreamReader(Server.MapPath("~/utility/createDB.sql"));
-            SqlCommand sql1 = new SqlCommand(sr.ReadToEnd(), sqlConn);
+            SqlCommand createDBCmd = new SqlCommand(sr.ReadToEnd(), masterConn);
             sr.Close();
             sr = new StreamReader(Server.MapPath("~/utility/createTable.sql"));
-            SqlCommand sql2 = new SqlCommand(sr.ReadToEnd(), sqlConn);
+            SqlCommand createTableCmd = new SqlCommand(sr.ReadToEnd(), masterConn);
             sr.Close();
             sr = new StreamReader(Server.MapPath("~/utility/createView.sql"));
-            SqlCommand sql3 = new SqlCommand(sr.ReadToEnd(), sqlConn1);
+            SqlCommand createViewCmd = new SqlCommand(sr.ReadToEnd(), xvoipConn);
             sr.Close();
-            sql1.ExecuteNonQuery();
-            sql2.ExecuteNonQuery();
-            sqlConn1.Open();
-            sql3.ExecuteNonQuery();
-            sqlConn1.Close();
+            createDBCmd.ExecuteNonQuery();
+            createTableCmd.ExecuteNonQuery();
+            xvoipConn.Open();
+            createViewCmd.ExecuteNonQuery();
+            xvoipConn.Close();
         }
-        sqlConn.Close();
+        masterConn.Close();
     }
 
     public static void firstConfiguration(string phoneIp)
@@ -346,7 +346,7 @@ public class AAstra_Helper
             wc.Dispose();
         }  
     }
-    public static void resetoToFactory(string phoneIp)
+    public static void resetToFactory(string phoneIp)
     {
         using (WebClient wc = new WebClient())
         {

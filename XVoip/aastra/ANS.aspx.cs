@@ -44,8 +44,8 @@ public partial class AastraEventPage : System.Web.UI.Page
                 SqlCommand updateStatus = new SqlCommand("UPDATE AASTRA_SoftKeys_xml_Status SET [Status]=NewStatus WHERE IP = @IP", DBConn);
                 updateStatus.Parameters.AddWithValue("@IP", selectEndpointsIP["IP"].ToString().Trim());
                 updateStatus.ExecuteNonQuery();
-                AAstra_Helper AH = new AAstra_Helper();
-                AH.sendReq(selectEndpointsIP["IP"].ToString().Trim(), message);
+                AAstra_Helper helper = new AAstra_Helper();
+                helper.sendReq(selectEndpointsIP["IP"].ToString().Trim(), message);
             }
             selectEndpointsIP.Dispose();
         }
@@ -145,7 +145,7 @@ public partial class AastraEventPage : System.Web.UI.Page
         }
         if (checkLicense)
         {
-            string creaQuery = parseASN(Request.QueryString);
+            string creaQuery = parseANS(Request.QueryString);
             if (creaQuery != "")
             {
                 //SALVATAGGIO EVENTO IN TABELLA
@@ -167,7 +167,7 @@ public partial class AastraEventPage : System.Web.UI.Page
             }
         }
     }
-    protected string parseASN(NameValueCollection QueryString)
+    protected string parseANS(NameValueCollection QueryString)
     {
         if (QueryString.Count == 0)
         {

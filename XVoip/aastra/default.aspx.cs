@@ -15,6 +15,6 @@ public partial class aastra_default : System.Web.UI.Page
     }
     protected void Button2_Click(object sender, EventArgs e)
     {
-        AAstra_Helper.resetoToFactory(TextBox1.Text);
+        AAstra_Helper.resetToFactory(TextBox1.Text);
     }
 }
