@@ -107,7 +107,7 @@ public partial class AastraStartup : System.Web.UI.Page
             //Insert new AASTRA Phone MAC address
             string[] validHexDigits = { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "A", "B", "C", "D", "E", "F" };
             bool match = true;
-            for (int x = 0; x < 12; x++)
+            for (int x = 0; x < MAC.Length; x++)
             {
                 if (Array.BinarySearch(validHexDigits, MAC.Substring(x, 1)) < 0)
                 {

@@ -60,7 +60,7 @@ public partial class aastra_Config : System.Web.UI.Page
 
         //aggiornamento indirizzi ENDPOINT XML
         string hostName = System.Net.Dns.GetHostName();
-        string IP = System.Net.Dns.GetHostAddresses(hostName).GetValue(0).ToString();
+        string IP = System.Net.Dns.GetHostAddresses(hostName)[0].ToString();
 
         foreach (string dir in Directory.GetDirectories(Server.MapPath("~/aastra")))
         {
